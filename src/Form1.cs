@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using scConnect;
 
 #endregion
 
@@ -394,6 +395,30 @@ namespace syraNia
 
 
         /// <summary>
+        ///     標準出力のログ出力
+        /// </summary>
+        /// <param name="str"></param>
+        private void DispMsg_out__(string str)
+        {
+            flag_busy_out__ = 1;
+            DispMsg__(str);
+            flag_busy_out__ = 0;
+        }
+
+
+        /// <summary>
+        ///     標準エラー出力のログ出力
+        /// </summary>
+        /// <param name="str"></param>
+        private void DispMsg_err__(string str)
+        {
+            flag_busy_err__ = 1;
+            DispMsg__(str);
+            flag_busy_err__ = 0;
+        }
+
+
+        /// <summary>
         ///     ファイル ダイアログ引数Boxの呼出し
         /// </summary>
         /// <returns></returns>
@@ -599,6 +624,9 @@ namespace syraNia
                     DispMsg_in__(strStreamWriter);
                 } while (!Is_exit);
 
+                // 非同期の出力を読み終えるまで待つ
+                proc__.WaitForExit();
+
                 strStreamWriter.Close();
                 proc__.Close();
             }
@@ -613,6 +641,29 @@ namespace syraNia
             }
 
             proc__ = null;
+        }
+
+
+        /// <summary>
+        ///     キューの入力をプロセスの標準入力へ書込み, ログ出力
+        /// </summary>
+        /// <param name="strStreamWriter"></param>
+        private void DispMsg_in__(StreamWriter strStreamWriter)
+        {
+            var str = default(string);
+
+            flag_busy_in__ = 1;
+
+            while (que_input__.Count > 0)
+            {
+                str = que_input__.Dequeue();
+
+                strStreamWriter.WriteLine(str);
+
+                DispMsg__(str + "\r\n");
+            }
+
+            flag_busy_in__ = 0;
         }
         private void backgroundWorker_exe_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -813,6 +864,38 @@ namespace syraNia
         private void button_clear_Click(object sender, EventArgs e)
         {
             textBox_STDOUT.Clear();
+        }
+
+
+        /// <summary>
+        ///     ログ保存
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void button_SaveLog_Click(object sender, EventArgs e)
+        {
+            var t = default(SaveFileDialog);
+            var p_err = default(Exception);
+
+            try
+            {
+                t = new SaveFileDialog();
+
+                t.FileName = "";
+                t.Filter = "ALL(*.*)|*.*";
+
+                if (t.ShowDialog() == DialogResult.OK)
+                {
+                    File.WriteAllText(t.FileName, textBox_STDOUT.Text);
+                }
+            }
+            catch (Exception error)
+            {
+                p_err = error;
+
+                MessageBox.Show(p_err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
+                    MessageBoxDefaultButton.Button1);
+            }
         }
 
 
