@@ -111,8 +111,7 @@ namespace syraNia.Tests
         public void CommandLineJoinsExecutableAndArguments()
         {
             Open();
-            Get<ComboBox>("comboBox_exe_file").Text = "/bin/echo";
-            Get<ComboBox>("comboBox_arg_0").Text = "a";
+            Fill("/bin/echo", "a", "");
             Assert.Equal("/bin/echo a", Get<TextBox>("textBox_cmdline").Text);
 
             Get<ComboBox>("comboBox_arg_1").Text = "b c";
