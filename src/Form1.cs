@@ -1,7 +1,7 @@
 #region
 
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
@@ -52,7 +52,7 @@ namespace syraNia
 
         private Process proc__;                         // プロセスのインスタンス格納用
 
-        private Queue<string> que_input__;              // プロセスの入力用キュー
+        private ConcurrentQueue<string> que_input__;    // プロセスの入力用キュー
 
         #endregion
 
@@ -637,6 +637,8 @@ namespace syraNia
 
                     MessageBox.Show(p_err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
                         MessageBoxDefaultButton.Button1);
+
+                    strStreamWriter?.Close();
                 }
             }
 
@@ -656,7 +658,7 @@ namespace syraNia
 
             while (que_input__.Count > 0)
             {
-                str = que_input__.Dequeue();
+                que_input__.TryDequeue(out str);
 
                 strStreamWriter.WriteLine(str);
 
@@ -697,7 +699,7 @@ namespace syraNia
             proc__ = null;
 
             // プロセスの入力用キュー
-            que_input__ = new Queue<string>();
+            que_input__ = new ConcurrentQueue<string>();
         }
 
 
@@ -822,7 +824,7 @@ namespace syraNia
 
             if (comboBox_exe_file.Text != "")
             {
-                if (proc__ == null)
+                if (!backgroundWorker_exe.IsBusy)
                 {
                     button_stdin.Enabled = true;
 
@@ -832,9 +834,17 @@ namespace syraNia
 
                     backgroundWorker_exe.RunWorkerAsync();
                 }
-                else
+                else if (proc__ != null)
                 {
-                    proc__.Kill();
+                    try
+                    {
+                        proc__.Kill();
+                    }
+                    catch (Exception error) when (error is InvalidOperationException || error is Win32Exception)
+                    {
+                        // 起動前か終了済みのプロセス
+                        return;
+                    }
 
                     button_stdin.Enabled = false;
 

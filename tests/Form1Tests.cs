@@ -165,9 +165,15 @@ namespace syraNia.Tests
             Run("/bin/sh", "-c", "\"echo started; exec cat\"");
             Pump(() => Get<TextBox>("textBox_STDOUT").Text.Contains("started"));
 
-            Get<Button>("button_exe_cmdline").PerformClick();
-            Assert.Equal("実行", Get<Button>("button_exe_cmdline").Text);
+            var button = Get<Button>("button_exe_cmdline");
+            button.PerformClick();
+            Assert.Equal("実行", button.Text);
+
+            // 止めたプロセスの後始末が終わる前に, もう一度押す
+            Thread.Sleep(500);
+            button.PerformClick();
             Pump(() => Ended("/bin/sh"));
+            Assert.Equal("実行", button.Text);
         }
 
         [Fact]
