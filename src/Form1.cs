@@ -87,7 +87,7 @@ namespace syraNia
         }
 
 
-        #region その人の名は
+        #region Windows フォーム デザイナーで生成されたコード
 
         private void InitializeComponent()
         {
@@ -364,7 +364,7 @@ namespace syraNia
 
         #endregion
         
-        #region その人達
+        #region イベント処理, メソッド
 
         /// <summary>
         ///     プロセス実行中の標準出力用のイベント処理
@@ -494,7 +494,7 @@ namespace syraNia
 
 
         /// <summary>
-        ///     コンボ オックスへの追加
+        ///     コンボ ボックスへの追加
         /// </summary>
         private void AddComboBoxItems__()
         {
@@ -726,7 +726,7 @@ namespace syraNia
 
 
         /// <summary>
-        ///     コンボ オックス上でドラッグ アンド ドロップ
+        ///     コンボ ボックス上でドラッグ アンド ドロップ
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -759,7 +759,7 @@ namespace syraNia
 
 
         /// <summary>
-        ///     コンボ オックスへのドラッグ開始
+        ///     コンボ ボックスへのドラッグ開始
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -777,7 +777,7 @@ namespace syraNia
 
 
         /// <summary>
-        ///     完全なテキスト ボックス keydown event
+        ///     ログ テキスト ボックス keydown event
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
