@@ -425,17 +425,13 @@ namespace syraNia
         private string OpenFileDialog__(ComboBox comboBox)
         {
             var t = default(OpenFileDialog);
-            var p_err = default(Exception);
             var str_result = default(string);
             var sP = default(string);
             var result = default(DialogResult);
-            DateTime cStart;
 
 
             try
             {
-                cStart = DateTime.Now;
-
                 t = new OpenFileDialog();
 
                 t.FileName = "";
@@ -450,14 +446,10 @@ namespace syraNia
             }
             catch (Exception error)
             {
-                {
-                    p_err = error;
-
-                    sP = p_err.Message + "(" + ".\\From1.cpp" + "," + 92 + ")";
-                    MessageBox.Show(sP, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
-                        MessageBoxDefaultButton.Button1);
-                    return null;
-                }
+                sP = error.Message + "(" + ".\\From1.cpp" + "," + 92 + ")";
+                MessageBox.Show(sP, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
+                    MessageBoxDefaultButton.Button1);
+                return null;
             }
 
             return str_result;
@@ -469,23 +461,16 @@ namespace syraNia
         /// <param name="str"></param>
         private void DispMsg__(string str)
         {
-            object[] parameter;
             IAsyncResult res;
 
             var t = default(myDelegate_Disp);
-            var que = default(DLGT_DISP);
 
 
             if (InvokeRequired)
             {
-                que = new DLGT_DISP();
-                t = que.DispMsg;
+                t = new DLGT_DISP().DispMsg;
 
-                parameter = new object[2];
-
-                parameter[0] = textBox_STDOUT;
-                parameter[1] = str;
-                res = BeginInvoke(t, parameter);
+                res = BeginInvoke(t, textBox_STDOUT, str);
 
 
                 EndInvoke(res);
@@ -498,8 +483,6 @@ namespace syraNia
         /// </summary>
         private void AddComboBoxItems__()
         {
-            var f = default(ComboBox);
-
             ComboBox[] list =
             {
                 comboBox_exe_file, comboBox_arg_0,
@@ -510,9 +493,8 @@ namespace syraNia
             string _str;
 
 
-            foreach (var p in list)
+            foreach (var f in list)
             {
-                f = p;
                 _str = f.Text;
 
                 if (_str != "")
@@ -575,7 +557,6 @@ namespace syraNia
         private void backgroundWorker_exe_DoWork(object sender, DoWorkEventArgs e)
         {
             var strStreamWriter = default(StreamWriter);
-            var p_err = default(Exception);
 
             try
             {
@@ -632,14 +613,10 @@ namespace syraNia
             }
             catch (Exception error)
             {
-                {
-                    p_err = error;
+                MessageBox.Show(error.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
+                    MessageBoxDefaultButton.Button1);
 
-                    MessageBox.Show(p_err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
-                        MessageBoxDefaultButton.Button1);
-
-                    strStreamWriter?.Close();
-                }
+                strStreamWriter?.Close();
             }
 
             proc__ = null;
@@ -673,9 +650,7 @@ namespace syraNia
 
             button_exe_cmdline.Text = "実行";
 
-            Color cR;
-            cR = Color.Black;
-            button_exe_cmdline.ForeColor = cR;
+            button_exe_cmdline.ForeColor = Color.Black;
 
             AddComboBoxItems__();
         }
@@ -783,12 +758,7 @@ namespace syraNia
         /// <param name="e"></param>
         private void textBox_STDOUT_KeyDown(object sender, KeyEventArgs e)
         {
-            Keys keys, keys_a;
-
-            keys = Keys.Control;
-            keys_a = Keys.A;
-
-            if ((e.Modifiers & keys) == keys && e.KeyCode == keys_a)
+            if ((e.Modifiers & Keys.Control) == Keys.Control && e.KeyCode == Keys.A)
             {
                 textBox_STDOUT.SelectAll();
             }
@@ -802,11 +772,11 @@ namespace syraNia
         /// <param name="e"></param>
         private void comboBox_something_TextChanged(object sender, EventArgs e)
         {
-            str_filename__ = comboBox_exe_file.Text.ToString();
-            str_argument__ = comboBox_arg_0.Text.ToString();
+            str_filename__ = comboBox_exe_file.Text;
+            str_argument__ = comboBox_arg_0.Text;
             if (comboBox_arg_1.Text != "")
             {
-                str_argument__ += " " + comboBox_arg_1.Text.ToString();
+                str_argument__ += " " + comboBox_arg_1.Text;
             }
 
             textBox_cmdline.Text = str_filename__ + " " + str_argument__;
@@ -820,8 +790,6 @@ namespace syraNia
         /// <param name="e"></param>
         private void button_exe_cmdline_Click(object sender, EventArgs e)
         {
-            Color col;
-
             if (comboBox_exe_file.Text != "")
             {
                 if (!backgroundWorker_exe.IsBusy)
@@ -829,8 +797,7 @@ namespace syraNia
                     button_stdin.Enabled = true;
 
                     button_exe_cmdline.Text = "中止";
-                    col = Color.Red;
-                    button_exe_cmdline.ForeColor = col;
+                    button_exe_cmdline.ForeColor = Color.Red;
 
                     backgroundWorker_exe.RunWorkerAsync();
                 }
@@ -849,19 +816,16 @@ namespace syraNia
                     button_stdin.Enabled = false;
 
                     button_exe_cmdline.Text = "実行";
-                    col = Color.Black;
-                    button_exe_cmdline.ForeColor = col;
+                    button_exe_cmdline.ForeColor = Color.Black;
                 }
             }
             else
             {
-                var col_1 = Color.Pink;
-                comboBox_exe_file.BackColor = col_1;
+                comboBox_exe_file.BackColor = Color.Pink;
                 MessageBox.Show("\"Exe File\" is Empty.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
                     MessageBoxDefaultButton.Button1);
 
-                var col_2 = Color.White;
-                comboBox_exe_file.BackColor = col_2;
+                comboBox_exe_file.BackColor = Color.White;
             }
         }
 
@@ -885,7 +849,6 @@ namespace syraNia
         private void button_SaveLog_Click(object sender, EventArgs e)
         {
             var t = default(SaveFileDialog);
-            var p_err = default(Exception);
 
             try
             {
@@ -901,9 +864,7 @@ namespace syraNia
             }
             catch (Exception error)
             {
-                p_err = error;
-
-                MessageBox.Show(p_err.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
+                MessageBox.Show(error.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
                     MessageBoxDefaultButton.Button1);
             }
         }
