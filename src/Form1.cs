@@ -424,30 +424,30 @@ namespace syraNia
         /// <returns></returns>
         private string OpenFileDialog__(ComboBox comboBox)
         {
-            var t = default(OpenFileDialog);
+            var dialog = default(OpenFileDialog);
             var str_result = default(string);
-            var sP = default(string);
+            var str_msg = default(string);
             var result = default(DialogResult);
 
 
             try
             {
-                t = new OpenFileDialog();
+                dialog = new OpenFileDialog();
 
-                t.FileName = "";
-                t.Filter = "ALL(*.*)|*.*";
+                dialog.FileName = "";
+                dialog.Filter = "ALL(*.*)|*.*";
 
-                result = t.ShowDialog();
+                result = dialog.ShowDialog();
 
                 if (result == DialogResult.OK)
                 {
-                    comboBox.Text = t.FileName;
+                    comboBox.Text = dialog.FileName;
                 }
             }
             catch (Exception error)
             {
-                sP = error.Message + "(" + ".\\From1.cpp" + "," + 92 + ")";
-                MessageBox.Show(sP, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
+                str_msg = error.Message + "(" + ".\\From1.cpp" + "," + 92 + ")";
+                MessageBox.Show(str_msg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand,
                     MessageBoxDefaultButton.Button1);
                 return null;
             }
@@ -463,14 +463,14 @@ namespace syraNia
         {
             IAsyncResult res;
 
-            var t = default(myDelegate_Disp);
+            var dlgt = default(myDelegate_Disp);
 
 
             if (InvokeRequired)
             {
-                t = new DLGT_DISP().DispMsg;
+                dlgt = new DLGT_DISP().DispMsg;
 
-                res = BeginInvoke(t, textBox_STDOUT, str);
+                res = BeginInvoke(dlgt, textBox_STDOUT, str);
 
 
                 EndInvoke(res);
@@ -707,28 +707,28 @@ namespace syraNia
         /// <param name="e"></param>
         private void comboBox_something_DragDrop(object sender, DragEventArgs e)
         {
-            var f = default(string[]);
+            var files = default(string[]);
 
             // ファイルがドロップされた
             // つかむ
-            f = (string[]) e.Data.GetData(DataFormats.FileDrop, false);
+            files = (string[]) e.Data.GetData(DataFormats.FileDrop, false);
 
             // 文字列を入れる
             if (sender.Equals(comboBox_exe_file))
             {
-                comboBox_exe_file.Text = f[0];
+                comboBox_exe_file.Text = files[0];
             }
             else if (sender.Equals(comboBox_arg_0))
             {
-                comboBox_arg_0.Text = f[0];
+                comboBox_arg_0.Text = files[0];
             }
             else if (sender.Equals(comboBox_arg_1))
             {
-                comboBox_arg_1.Text = f[0];
+                comboBox_arg_1.Text = files[0];
             }
             else if (sender.Equals(comboBox_stdin))
             {
-                comboBox_stdin.Text = f[0];
+                comboBox_stdin.Text = files[0];
             }
         }
 
@@ -848,18 +848,18 @@ namespace syraNia
         /// <param name="e"></param>
         private void button_SaveLog_Click(object sender, EventArgs e)
         {
-            var t = default(SaveFileDialog);
+            var dialog = default(SaveFileDialog);
 
             try
             {
-                t = new SaveFileDialog();
+                dialog = new SaveFileDialog();
 
-                t.FileName = "";
-                t.Filter = "ALL(*.*)|*.*";
+                dialog.FileName = "";
+                dialog.Filter = "ALL(*.*)|*.*";
 
-                if (t.ShowDialog() == DialogResult.OK)
+                if (dialog.ShowDialog() == DialogResult.OK)
                 {
-                    File.WriteAllText(t.FileName, textBox_STDOUT.Text);
+                    File.WriteAllText(dialog.FileName, textBox_STDOUT.Text);
                 }
             }
             catch (Exception error)
